@@ -1,0 +1,10 @@
+using System.Net;
+using PrilaRen.Drivers.Helpers;
+
+namespace PrilaRen.Drivers.Logic
+{
+    /// <summary>
+    /// Signature every Process method above matches, so callers can choose a handler per operation.
+    /// </summary>
+    public delegate Result FiscalizationResponseProcessor(HttpWebResponse response, string destFileName);
+}
