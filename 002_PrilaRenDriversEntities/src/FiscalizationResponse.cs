@@ -99,4 +99,22 @@ namespace PrilaRen.Drivers.Entities
         [XmlArrayItem("Item")]
         public List<FiscalizationOutboxItem>? Items { get; set; }
     }
+
+    [XmlRoot("FiscalizationEReportingResponse")]
+    public class FiscalizationEReportingResponse : FiscalizationResponse
+    {
+        public int? ElectronicId { get; set; }
+        public string? DocumentNr { get; set; }
+        public int? DocumentTypeId { get; set; }
+        public string? DocumentTypeName { get; set; }
+        public int? StatusId { get; set; }
+        public string? StatusName { get; set; }
+        public string? RecipientBusinessNumber { get; set; }
+        public string? RecipientBusinessUnit { get; set; }
+        public string? RecipientBusinessName { get; set; }
+        public DateTime? Created { get; set; }
+        public DateTime? Sent { get; set; }
+        public DateTime? Modified { get; set; }
+        public DateTime? Delivered { get; set; }
+    }
 }
